@@ -185,8 +185,8 @@ namespace EPMergePDFDemo
         static private void InvalidArguments()
         {
             Console.WriteLine("Usage: mergepdf.exe {[/pdf:pdf_file] | [/emptypage] | [/image:img_file] }+ [/pagesize:(A4|A3|A2|A1|A0)] [/compression:(NoCompression|Normal|Best)] [/orientation:(Portrait|Landscape)] /out:out_file");
-            Console.WriteLine(string.Format("You can specify pdf files and image files in any order."));
-            Console.WriteLine(string.Format("Example: epmergepdf.exe /pdf:\"C:\\Report.pdf\" /emptypage /image:\"C:\\Image.Jpeg\" /out:MergedDocument.pdf"));
+            Console.WriteLine("You can specify pdf files and image files in any order.");
+            Console.WriteLine("Example: epmergepdf.exe /pdf:\"C:\\Report.pdf\" /emptypage /image:\"C:\\Image.Jpeg\" /out:MergedDocument.pdf");
         }
     }
 }
